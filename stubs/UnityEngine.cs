@@ -41,7 +41,7 @@ public struct Vector3
     public float x, y, z;
 
     public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
-    public Vector3 normalized => this * (1 / MathF.Sqrt(x * x + y * y + z * z));
+    public Vector3 normalized => x == 0 && y == 0 && z == 0 ? this : this * (1 / MathF.Sqrt(x * x + y * y + z * z));
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1;
     public static Vector3 operator *(Vector3 v, float f) => new Vector3(v.x * f, v.y * f, v.z * f);
