@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class WeaponStats : MonoBehaviour
@@ -8,10 +9,10 @@ public class WeaponStats : MonoBehaviour
     [SerializeField] private float healFillIncrement;
 
     /// <summary>
-    /// Holds only the latest enemy to enter the trigger. Any enemy leaving clears it, even if
-    /// another is still inside.
+    /// Holds the latest enemy to enter the trigger that is still inside it.
     /// </summary>
     private EnemyStatsController enemyToDamage;
+    private readonly List<EnemyStatsController> enemiesInTrigger = new List<EnemyStatsController>();
 
     [SerializeField] private PlayerStatsController playerStats;
 
@@ -60,6 +61,7 @@ public class WeaponStats : MonoBehaviour
         if (collision.gameObject.layer == LayerMask.NameToLayer("Enemy"))
         {
             enemyToDamage = collision.GetComponent<EnemyStatsController>();
+            enemiesInTrigger.Add(enemyToDamage);
         }
     }
 
@@ -67,7 +69,8 @@ public class WeaponStats : MonoBehaviour
     {
         if (collision.gameObject.layer == LayerMask.NameToLayer("Enemy"))
         {
-            enemyToDamage = null;
+            enemiesInTrigger.Remove(collision.GetComponent<EnemyStatsController>());
+            enemyToDamage = enemiesInTrigger.Count > 0 ? enemiesInTrigger[enemiesInTrigger.Count - 1] : null;
         }
     }
 }

@@ -146,9 +146,15 @@ public class Object
         copy.transform.localScale = original.transform.localScale;
         copy.transform.localPosition = position;
         copy.transform.localRotation = rotation;
+        // As in the engine, a copy takes the public and serialized fields; the rest start fresh.
         foreach (Component component in original.components.Skip(1))
         {
-            copy.Add((Component)component.MemberwiseClone());
+            Component clone = (Component)Activator.CreateInstance(component.GetType());
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
+            {
+                field.SetValue(clone, field.GetValue(component));
+            }
+            copy.Add(clone);
         }
         return copy;
     }

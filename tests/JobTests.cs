@@ -104,7 +104,14 @@ public class JobTests
     {
         Shows("heal=0.10", "enter enemy", Hit);
         Shows("enemyVel=(5.00, 0.00)", "exit enemy", Hit);
-        Shows("enemy=gone", "enter enemy", Hit, Hit, Hit);
+        // Another enemy leaving the trigger leaves the one still inside as the target.
+        GameObject weapon = game.player.transform.GetChild(1).GetChild(0).gameObject, other = new GameObject("Enemy") { layer = LayerMask.NameToLayer("Enemy") };
+        other.AddComponent<EnemyStatsController>();
+        game.Do("enter enemy");
+        weapon.SendMessage("OnTriggerEnter2D", other.AddComponent<BoxCollider2D>());
+        weapon.SendMessage("OnTriggerExit2D", other.GetComponent<Collider2D>());
+        Shows("enemyVel=(10.00, 0.00)", Hit);
+        Shows("enemy=gone", Hit, Hit);
         Logged("Enemy took 5 damage! HP left: 0");
         Shows("heal=0.40", "exit enemy", Hit);
     }
