@@ -150,7 +150,7 @@ public class Object
         foreach (Component component in original.components.Skip(1))
         {
             Component clone = (Component)Activator.CreateInstance(component.GetType());
-            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
+            foreach (FieldInfo field in component.GetType().GetFields(Engine.Members).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
             {
                 field.SetValue(clone, field.GetValue(component));
             }
